@@ -43,4 +43,43 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			private set { _touchPoint = value; }
 		}
 	}
+
+	/// <summary>
+	/// While attached, raises each touch frame of the application with its touch points taken
+	/// relative to the associated element, then one event per touch point by its action.
+	/// </summary>
+	public class TouchInput : Behavior<FrameworkElement>
+	{
+		public event EventHandler<TouchReportedEventArgs> TouchReported = delegate { };
+		public event EventHandler<TouchEventArgs> TouchDown = delegate { };
+		public event EventHandler<TouchEventArgs> TouchMove = delegate { };
+		public event EventHandler<TouchEventArgs> TouchUp = delegate { };
+
+		protected override void OnAttached()
+		{
+			base.OnAttached();
+			System.Windows.Input.Touch.FrameReported += TouchFrameReported;
+		}
+
+		protected override void OnDetaching()
+		{
+			base.OnDetaching();
+			System.Windows.Input.Touch.FrameReported -= TouchFrameReported;
+		}
+
+		void TouchFrameReported(object sender, TouchFrameEventArgs e)
+		{
+			TouchPointCollection touchPoints = e.GetTouchPoints(AssociatedObject);
+			TouchReported(this, new TouchReportedEventArgs(touchPoints));
+			foreach (TouchPoint touchPoint in touchPoints)
+			{
+				if (touchPoint.Action == TouchAction.Down)
+					TouchDown(this, new TouchEventArgs(touchPoint));
+				else if (touchPoint.Action == TouchAction.Move)
+					TouchMove(this, new TouchEventArgs(touchPoint));
+				else
+					TouchUp(this, new TouchEventArgs(touchPoint));
+			}
+		}
+	}
 }

@@ -209,9 +209,9 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			associatedScrollViewer.AddHandler(ScrollViewer.MouseLeftButtonDownEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonDown), true);
 
             ListBox target = AssociatedObject as ListBox;
-			// Bounce storyboards and frictionValue are set up only when RenderTransform has no
-			// local value; otherwise every storyboard field stays null and frictionValue stays 0.
-			if (target.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
+			// Bounce storyboards and frictionValue are set up only for a ListBox whose RenderTransform
+			// has no local value; otherwise every storyboard field stays null and frictionValue stays 0.
+			if (target != null && target.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
 			{
 				StringReader xml = new StringReader(@"
                     <TransformGroup xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>
@@ -538,7 +538,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		ScrollBar FindScrollBar(DependencyObject target, Orientation orientation)
 		{
 			Queue<DependencyObject> queue = new Queue<DependencyObject>();
-			queue.Enqueue(target);
+			if (target != null) queue.Enqueue(target);
 			
 			while (queue.Count > 0)
 			{

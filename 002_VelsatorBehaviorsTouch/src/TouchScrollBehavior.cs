@@ -195,9 +195,9 @@ namespace Velsator.Behaviors.Touch
 
             ListBox lb = AssociatedObject as ListBox;
 
-            // The bounce storyboards and the TranslateTransform they animate exist only when no
-            // RenderTransform was set locally; otherwise the storyboard fields stay null.
-            if (lb.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
+            // The bounce storyboards and the TranslateTransform they animate exist only for a
+            // ListBox with no RenderTransform set locally; otherwise the storyboard fields stay null.
+            if (lb != null && lb.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
             {
                 // initialize the listbox's TranslateTransform (for the story board)
                 StringReader renderTransformStringReader = new StringReader(@"
@@ -575,7 +575,7 @@ namespace Velsator.Behaviors.Touch
         ScrollBar FindScrollBar(DependencyObject target, Orientation orientation)
         {
             Queue<DependencyObject> queue = new Queue<DependencyObject>();
-            queue.Enqueue(target);
+            if (target != null) queue.Enqueue(target);
 
             while (queue.Count > 0)
             {
