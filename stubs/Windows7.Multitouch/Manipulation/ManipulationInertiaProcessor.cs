@@ -50,7 +50,7 @@ namespace Windows7.Multitouch.Manipulation
 
             PointF oldCentroid = Centroid();
             float oldRadius = MeanDistance(oldCentroid);
-            Dictionary<uint, PointF> old = new Dictionary<uint, PointF>(manipulators);
+            PointF previous = manipulators[id];
             manipulators[id] = location;
             PointF newCentroid = Centroid();
             float newRadius = MeanDistance(newCentroid);
@@ -61,7 +61,7 @@ namespace Windows7.Multitouch.Manipulation
                 // The mean of each manipulator's change of angle about the centroid.
                 foreach (KeyValuePair<uint, PointF> pair in manipulators)
                 {
-                    PointF before = old[pair.Key];
+                    PointF before = pair.Key == id ? previous : pair.Value;
                     double change = Math.Atan2(pair.Value.Y - newCentroid.Y, pair.Value.X - newCentroid.X)
                         - Math.Atan2(before.Y - oldCentroid.Y, before.X - oldCentroid.X);
                     rotation += (float)Math.IEEERemainder(change, 2 * Math.PI);
@@ -107,11 +107,11 @@ namespace Windows7.Multitouch.Manipulation
             float from = inertiaStep * p.InertiaTimerInterval;
             float to = from + p.InertiaTimerInterval;
             float speed = p.InitialVelocity.Magnitude;
-            float distance = Covered(speed, p.DesiredDisplacement, to) - Covered(speed, p.DesiredDisplacement, from);
+            float distance = Step(speed, p.DesiredDisplacement, from, to);
             SizeF translation = speed > 0
                 ? new SizeF(p.InitialVelocity.X / speed * distance, p.InitialVelocity.Y / speed * distance) : SizeF.Empty;
-            float rotation = Covered(p.InitialAngularVelocity, p.DesiredRotation, to) - Covered(p.InitialAngularVelocity, p.DesiredRotation, from);
-            float expansion = Covered(p.InitialExpansionVelocity, p.DesiredExpansion, to) - Covered(p.InitialExpansionVelocity, p.DesiredExpansion, from);
+            float rotation = Step(p.InitialAngularVelocity, p.DesiredRotation, from, to);
+            float expansion = Step(p.InitialExpansionVelocity, p.DesiredExpansion, from, to);
             float scale = 1;
             if (radius > 0)
             {
@@ -145,6 +145,14 @@ namespace Windows7.Multitouch.Manipulation
             if (time >= stop)
                 return Math.Sign(velocity) * Math.Abs(desired);
             return velocity * time - velocity * time * time / (2 * stop);
+        }
+
+        /// <summary>
+        /// The signed distance that such a motion covers from one time to another.
+        /// </summary>
+        private static float Step(float velocity, float desired, float from, float to)
+        {
+            return Covered(velocity, desired, to) - Covered(velocity, desired, from);
         }
 
         private PointF Centroid()
