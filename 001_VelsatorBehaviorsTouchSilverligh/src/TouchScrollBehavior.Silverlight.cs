@@ -209,8 +209,8 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			associatedScrollViewer.AddHandler(ScrollViewer.MouseLeftButtonDownEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonDown), true);
 
             ListBox target = AssociatedObject as ListBox;
-			// Bounce storyboards and frictionValue are set up only for a ListBox whose RenderTransform
-			// has no local value; otherwise every storyboard field stays null and frictionValue stays 0.
+			// Bounce storyboards are set up only for a ListBox whose RenderTransform has no local
+			// value; otherwise every storyboard field stays null.
 			if (target != null && target.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
 			{
 				StringReader xml = new StringReader(@"
@@ -251,11 +251,11 @@ namespace Velsator.Behaviors.Touch.Silverlight
                 xml = new StringReader(string.Format(storyBoardXmlReverse, "X"));
                 scrollRightStory = (Storyboard)XamlReader.Load(xml.ReadToEnd());
                 Storyboard.SetTarget(scrollRightStory.Children[0], target);
-				
-                // Example: Friction 0.02 gives 0.98, so momentum keeps 98% of its length each
-                // tick.
-                frictionValue = 1.0 - Friction;
             }
+			
+			// Example: Friction 0.02 gives 0.98, so momentum keeps 98% of its length each
+			// tick.
+			frictionValue = 1.0 - Friction;
 		}
 
 		private void VerticalScrollBarMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

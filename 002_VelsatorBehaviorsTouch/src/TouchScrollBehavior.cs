@@ -248,12 +248,11 @@ namespace Velsator.Behaviors.Touch
                 rdr = XmlReader.Create(stringReader);
                 scrollRightStory = (Storyboard)XamlReader.Load(rdr);
                 Storyboard.SetTarget(scrollRightStory.Children[0], lb);
-                
-                // The factor is read once at initialization only, so changing Friction afterwards
-                // has no effect. It is also set only inside the RenderTransform branch; otherwise
-                // it stays 0 and the glide stops after one tick.
-                frictionValue = 1.0d - Friction;
             }
+
+            // The factor is read once at initialization only, so changing Friction afterwards
+            // has no effect.
+            frictionValue = 1.0d - Friction;
         }
         
         #endregion

@@ -305,11 +305,11 @@ namespace Velsator.Behaviors.Touch
                                                xOffset = this.GetXOffset();
                                                yOffset = this.GetYOffset();
                                                
-                                               // The minimum is divided by width and the maximum by
-                                               // height. For example, a minimum of 50 on a 100-wide
-                                               // element gives minScale 0.5.
+                                               // Both limits are divided by the width, as the snap checks
+                                               // below compare with it. For example, a minimum of 50 on a
+                                               // 100-wide element gives minScale 0.5.
                                                if (MinimumScale > 0) minScale = MinimumScale/AssociatedObject.ActualWidth;
-                                               if (MaximumScale > 0) maxScale = MaximumScale/AssociatedObject.ActualHeight;
+                                               if (MaximumScale > 0) maxScale = MaximumScale/AssociatedObject.ActualWidth;
                                                // When the element starts outside the pixel limits,
                                                // it is snapped to the nearest limit at load.
                                                if (MinimumScale>0 && MinimumScale>AssociatedObject.ActualWidth) Scale = minScale;
