@@ -368,7 +368,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 				currentPosition = e.GetPosition(associatedScrollViewer);
 				Point translation = new Point(currentPosition.X - initialMouseDownPosition.X, currentPosition.Y - initialMouseDownPosition.Y);
 
-				if (AnimateScrollBar)
+				if (AnimateScrollBar && scrollUpStory != null)
 				{
 					//bounce horizontally
 					if (isScrollBarInUse == scrollBarUsage.HorizontalBar)

@@ -386,7 +386,7 @@ namespace Velsator.Behaviors.Touch
 
                 Point moveVector = new Point(currentPosition.X - initialMouseDownPosition.X, currentPosition.Y - initialMouseDownPosition.Y);
 
-                if (AnimateScrollBar)
+                if (AnimateScrollBar && scrollUpStory != null)
                 {
                     // check which bar is used, might not always be vertical
                     if (isScrollBarInUse == scrollBarUsage.HorizontalBar)
