@@ -50,6 +50,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		Point scrollStartPosition;
 		Vector inertialMagnitude = new Vector();
 		double defaultScrollBarWidth;
+		double defaultScrollBarHeight;
 		double frictionValue;
 		bool isTouchCaptured = false;
 		ScrollBar associatedVerticalScrollBar;
@@ -199,9 +200,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			{
 				associatedHorizontalScrollBar.AddHandler(ScrollBar.MouseLeftButtonDownEvent, new MouseButtonEventHandler(HorizontalScrollBarMouseLeftButtonDown), true);
 				associatedHorizontalScrollBar.AddHandler(ScrollBar.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollBarMouseLeftButtonUp), true);
-				// One width field is shared by both bars; when both exist, the horizontal bar's
-				// height overwrites the vertical bar's width.
-				defaultScrollBarWidth = associatedHorizontalScrollBar.Height;
+				defaultScrollBarHeight = associatedHorizontalScrollBar.Height;
 			}
 			
 			associatedScrollViewer.AddHandler(ScrollViewer.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonUp), true);
@@ -240,8 +239,8 @@ namespace Velsator.Behaviors.Touch.Silverlight
                 string storyBoardXmlReverse = @"
                     <Storyboard AutoReverse='True' xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>
 			            <DoubleAnimationUsingKeyFrames BeginTime='00:00:00' Storyboard.TargetProperty='(UIElement.RenderTransform).(TransformGroup.Children)[0].(TranslateTransform.{0})'>
-                            <LinearDoubleKeyFrame Value='8' KeyTime='00:00:.08'/>
-                            <LinearDoubleKeyFrame Value='10' KeyTime='00:00:.10'/>
+                            <LinearDoubleKeyFrame Value='-8' KeyTime='00:00:.08'/>
+                            <LinearDoubleKeyFrame Value='-10' KeyTime='00:00:.10'/>
 				        </DoubleAnimationUsingKeyFrames>
 		            </Storyboard>";
                 xml = new StringReader(string.Format(storyBoardXmlReverse, "Y"));
@@ -287,9 +286,9 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			
 			isTouchCaptured = false;
 			
-			// Both bars are dereferenced here, so this handler assumes both a vertical and a
-			// horizontal scroll bar exist.
-			associatedVerticalScrollBar.Width = associatedHorizontalScrollBar.Height = defaultScrollBarWidth;
+			// Each bar that exists gets back its own size from Initialize.
+			if (associatedVerticalScrollBar != null) associatedVerticalScrollBar.Width = defaultScrollBarWidth;
+			if (associatedHorizontalScrollBar != null) associatedHorizontalScrollBar.Height = defaultScrollBarHeight;
 
 			currentPosition = e.GetPosition(associatedScrollViewer);
 			if (isScrollBarInUse == scrollBarUsage.HorizontalBar)
@@ -327,6 +326,8 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			// a drag.
 			associatedScrollViewer.CaptureMouse();
 			scrollStartPosition = e.GetPosition(associatedScrollViewer);
+			// The speed is measured from the press point, not from where the last drag ended.
+			previousPosition = currentPosition = scrollStartPosition;
 			scrollOffsetStartPostion.X = associatedScrollViewer.HorizontalOffset;
 			scrollOffsetStartPostion.Y = associatedScrollViewer.VerticalOffset;
 			

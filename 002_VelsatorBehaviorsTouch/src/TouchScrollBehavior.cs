@@ -81,6 +81,7 @@ namespace Velsator.Behaviors.Touch
         Storyboard scrollRightStory = null;
 
         double defaultScrollBarWidth;
+        double defaultScrollBarHeight;
         double frictionValue;
 
         bool isTouchInListbox = false;
@@ -186,7 +187,7 @@ namespace Velsator.Behaviors.Touch
             {
                 associatedHorizontalScrollBar.AddHandler(ScrollBar.MouseLeftButtonDownEvent, new MouseButtonEventHandler(HorizontalScrollBarMouseLeftButtonDown), true);
                 associatedHorizontalScrollBar.AddHandler(ScrollBar.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollBarMouseLeftButtonUp), true);
-                defaultScrollBarWidth = associatedHorizontalScrollBar.Height;
+                defaultScrollBarHeight = associatedHorizontalScrollBar.Height;
             }
 
             associatedScrollViewer.AddHandler(ScrollViewer.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonUp), true);
@@ -232,8 +233,8 @@ namespace Velsator.Behaviors.Touch
                 storyString = @"
                     <Storyboard AutoReverse='True' xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>
 			            <DoubleAnimationUsingKeyFrames BeginTime='00:00:00' Storyboard.TargetProperty='(UIElement.RenderTransform).(TransformGroup.Children)[0].(TranslateTransform.{0})'>
-                            <LinearDoubleKeyFrame Value='8' KeyTime='00:00:.08'/>
-                            <LinearDoubleKeyFrame Value='10' KeyTime='00:00:.10'/>
+                            <LinearDoubleKeyFrame Value='-8' KeyTime='00:00:.08'/>
+                            <LinearDoubleKeyFrame Value='-10' KeyTime='00:00:.10'/>
 				        </DoubleAnimationUsingKeyFrames>
 		            </Storyboard>";
 
@@ -289,7 +290,8 @@ namespace Velsator.Behaviors.Touch
         {
             isTouchCaptured = false;
             // we are done using the scroll bar:
-            associatedVerticalScrollBar.Width = associatedHorizontalScrollBar.Height = defaultScrollBarWidth;
+            if (associatedVerticalScrollBar != null) associatedVerticalScrollBar.Width = defaultScrollBarWidth;
+            if (associatedHorizontalScrollBar != null) associatedHorizontalScrollBar.Height = defaultScrollBarHeight;
             
             currentPosition = e.GetPosition(associatedScrollViewer);
 
@@ -332,6 +334,8 @@ namespace Velsator.Behaviors.Touch
             {
                 associatedScrollViewer.CaptureMouse();
                 scrollStartPosition = e.GetPosition(associatedScrollViewer);
+                // The speed is measured from the press point, not from where the last drag ended.
+                previousPosition = currentPosition = scrollStartPosition;
                 scrollOffsetStartPostion.X = associatedScrollViewer.HorizontalOffset;
                 scrollOffsetStartPostion.Y = associatedScrollViewer.VerticalOffset;
 

@@ -328,6 +328,8 @@ namespace Velsator.Behaviors.Touch
         protected override void OnDetaching()
         {
             base.OnDetaching();
+            elementTracker.ManipulationCompleted -=
+                new EventHandler<ManipulationDeltaEventArgs>(OnTouchManipulation);
         }
 
         /// <summary>
