@@ -41,7 +41,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		ScrollViewer associatedScrollViewer;
 		ListBox associatedListBox;
 		readonly DispatcherTimer momentumDispatchTimer = new DispatcherTimer();
-		Point scrollOffsetStartPostion = new Point();
+		Point scrollOffsetStartPosition = new Point();
 		Point scrollTargetPosition = new Point();
 		Point currentPosition;
 		Point previousPosition;
@@ -144,7 +144,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 
 			if (associatedScrollViewer != null)
 			{
-				momentumDispatchTimer.Tick -= new EventHandler(MonentumCalculationTick);
+				momentumDispatchTimer.Tick -= new EventHandler(MomentumCalculationTick);
 
 				associatedScrollViewer.RemoveHandler(ScrollViewer.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonUp));
 				associatedScrollViewer.MouseMove -= new MouseEventHandler(ParentMouseMove);
@@ -182,7 +182,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		{
 			// Timer period of 20 ms sets the step of every momentum and friction calculation.
 			momentumDispatchTimer.Interval = new System.TimeSpan(0,0,0,0,20);
-			momentumDispatchTimer.Tick += new EventHandler(MonentumCalculationTick);
+			momentumDispatchTimer.Tick += new EventHandler(MomentumCalculationTick);
 			
 			associatedVerticalScrollBar = FindScrollBar(associatedListBox, Orientation.Vertical);
 			associatedHorizontalScrollBar = FindScrollBar(associatedListBox, Orientation.Horizontal);
@@ -328,8 +328,8 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			scrollStartPosition = e.GetPosition(associatedScrollViewer);
 			// The speed is measured from the press point, not from where the last drag ended.
 			previousPosition = currentPosition = scrollStartPosition;
-			scrollOffsetStartPostion.X = associatedScrollViewer.HorizontalOffset;
-			scrollOffsetStartPostion.Y = associatedScrollViewer.VerticalOffset;
+			scrollOffsetStartPosition.X = associatedScrollViewer.HorizontalOffset;
+			scrollOffsetStartPosition.Y = associatedScrollViewer.VerticalOffset;
 			
 			momentumDispatchTimer.Start();
 			isTouchCaptured = true;
@@ -348,14 +348,14 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			if (isTouchCaptured)
 			{
 				currentPosition = e.GetPosition(associatedScrollViewer);
-				Point currentScrollPostion;
+				Point currentScrollPosition;
 				Point deltaScrollPosition;
-				currentScrollPostion = e.GetPosition(associatedScrollViewer);
+				currentScrollPosition = e.GetPosition(associatedScrollViewer);
 				// Offset moves opposite the pointer: dragging 30 units down lowers VerticalOffset
 				// by 30.
-				deltaScrollPosition = new Point(scrollStartPosition.X - currentScrollPostion.X, scrollStartPosition.Y - currentScrollPostion.Y);
-				scrollTargetPosition.X = scrollOffsetStartPostion.X + deltaScrollPosition.X;
-				scrollTargetPosition.Y = scrollOffsetStartPostion.Y + deltaScrollPosition.Y;
+				deltaScrollPosition = new Point(scrollStartPosition.X - currentScrollPosition.X, scrollStartPosition.Y - currentScrollPosition.Y);
+				scrollTargetPosition.X = scrollOffsetStartPosition.X + deltaScrollPosition.X;
+				scrollTargetPosition.Y = scrollOffsetStartPosition.Y + deltaScrollPosition.Y;
 				associatedScrollViewer.ScrollToHorizontalOffset(scrollTargetPosition.X);
 				associatedScrollViewer.ScrollToVerticalOffset(scrollTargetPosition.Y);
 			}
@@ -419,7 +419,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		/// While the pointer is down, each tick samples velocity; after release, it applies
 		/// momentum until it fades out.
 		/// </summary>
-		void MonentumCalculationTick(object sender, EventArgs e)
+		void MomentumCalculationTick(object sender, EventArgs e)
 		{
 			if (isTouchCaptured)
 				HandleTouch(sender, e);
@@ -453,24 +453,24 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		{
 			// Positive deltas mean the pointer moved up or left, which matches the sign of the
 			// offset increase that momentum later applies.
-			double deltaMove0 = previousPosition.X - currentPosition.X;
-			double deltaMove1 = previousPosition.Y - currentPosition.Y;
+			double deltaMoveX = previousPosition.X - currentPosition.X;
+			double deltaMoveY = previousPosition.Y - currentPosition.Y;
 
 			// X calculations
-			if (deltaMove0 == 0.0) // no X direction change, reduce X velocity
-				inertialMagnitude.X = InertialCalculationOldValueBias(inertialMagnitude.X, deltaMove0);
-			else if ((deltaMove0 * inertialMagnitude.X < 0.0)) // change in X direction, overwrite X velocity
-				inertialMagnitude.X = InertialCalculationNewValueBias(inertialMagnitude.X, deltaMove0);
+			if (deltaMoveX == 0.0) // no X direction change, reduce X velocity
+				inertialMagnitude.X = InertialCalculationOldValueBias(inertialMagnitude.X, deltaMoveX);
+			else if ((deltaMoveX * inertialMagnitude.X < 0.0)) // change in X direction, overwrite X velocity
+				inertialMagnitude.X = InertialCalculationNewValueBias(inertialMagnitude.X, deltaMoveX);
 			else // no change in X direction, allow combination of old and new X velocity
-				inertialMagnitude.X = InertialCalculationStandardBias(inertialMagnitude.X, deltaMove0);
+				inertialMagnitude.X = InertialCalculationStandardBias(inertialMagnitude.X, deltaMoveX);
 
 			// Y calculations
-			if (deltaMove1 == 0.0)
-				inertialMagnitude.Y = InertialCalculationOldValueBias(inertialMagnitude.Y, deltaMove1);
-			else if ((deltaMove1 * inertialMagnitude.Y < 0.0))
-				inertialMagnitude.Y = InertialCalculationNewValueBias(inertialMagnitude.Y, deltaMove1);
+			if (deltaMoveY == 0.0)
+				inertialMagnitude.Y = InertialCalculationOldValueBias(inertialMagnitude.Y, deltaMoveY);
+			else if ((deltaMoveY * inertialMagnitude.Y < 0.0))
+				inertialMagnitude.Y = InertialCalculationNewValueBias(inertialMagnitude.Y, deltaMoveY);
 			else 
-				inertialMagnitude.Y = InertialCalculationStandardBias(inertialMagnitude.Y, deltaMove1);
+				inertialMagnitude.Y = InertialCalculationStandardBias(inertialMagnitude.Y, deltaMoveY);
 
 			Debug.WriteLine("previousPosition.Y - currentPosition.Y:" + (previousPosition.Y - currentPosition.Y) 
 			                + " - inertialMagnitude.Y:" + Math.Round(inertialMagnitude.Y));

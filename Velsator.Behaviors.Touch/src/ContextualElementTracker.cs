@@ -35,7 +35,7 @@ namespace Velsator.Behaviors.Touch
         public event EventHandler<ManipulationDeltaEventArgs> ManipulationCompleted = delegate { };  // manipulation completed event
 
         /// <summary>
-        /// Initializes a new instance of the ManipulationTrackerAdvanced class.
+        /// Initializes a new instance of the ContextualElementTracker class.
         /// </summary>
         /// <param name="element"></param>
         public ContextualElementTracker(TranslateRotateScaleBehavior moveRotateScaleBehavior, FrameworkElement element)
@@ -119,7 +119,7 @@ namespace Velsator.Behaviors.Touch
         /// <summary>
         /// A fixed manipulator Id for the mouse. It must not collide with a real stylus device Id.
         /// </summary>
-        private uint STYLUSDEVICE_ID = 255;
+        private uint MOUSE_DEVICE_ID = 255;
         public void ProcessDown(object sender, MouseEventArgs args)
         {
             if (!FingerFlag)
@@ -130,7 +130,7 @@ namespace Velsator.Behaviors.Touch
                 // to the canvas. Only the deltas matter, so each contact has to keep using a
                 // single reference.
                 Point position = args.GetPosition(null);
-                manipulationInertiaProcessor.ProcessDown(STYLUSDEVICE_ID, position.ToDrawingPointF());
+                manipulationInertiaProcessor.ProcessDown(MOUSE_DEVICE_ID, position.ToDrawingPointF());
             }
         }
 
@@ -140,7 +140,7 @@ namespace Velsator.Behaviors.Touch
             if (!FingerFlag)
             {
                 Point position = args.GetPosition(null);
-                manipulationInertiaProcessor.ProcessUp(STYLUSDEVICE_ID, position.ToDrawingPointF());
+                manipulationInertiaProcessor.ProcessUp(MOUSE_DEVICE_ID, position.ToDrawingPointF());
             }
         }
 
@@ -151,7 +151,7 @@ namespace Velsator.Behaviors.Touch
             if (MouseFlag)
             {
                 Point position = args.GetPosition(null);
-                manipulationInertiaProcessor.ProcessMove(STYLUSDEVICE_ID, position.ToDrawingPointF());
+                manipulationInertiaProcessor.ProcessMove(MOUSE_DEVICE_ID, position.ToDrawingPointF());
             }
         }
 
@@ -161,7 +161,7 @@ namespace Velsator.Behaviors.Touch
             if (!FingerFlag)
             {
                 Point position = args.GetPosition(null);
-                manipulationInertiaProcessor.ProcessUp(STYLUSDEVICE_ID, position.ToDrawingPointF());
+                manipulationInertiaProcessor.ProcessUp(MOUSE_DEVICE_ID, position.ToDrawingPointF());
             }
         }
 

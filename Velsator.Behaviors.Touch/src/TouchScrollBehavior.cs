@@ -63,7 +63,7 @@ namespace Velsator.Behaviors.Touch
 
         Point currentPosition,
             previousPosition,
-            scrollOffsetStartPostion = new Point(),
+            scrollOffsetStartPosition = new Point(),
             initialOffsetPosition,
             initialMouseDownPosition,
             scrollStartPosition,
@@ -133,7 +133,7 @@ namespace Velsator.Behaviors.Touch
 
             if (associatedScrollViewer != null)
             {
-                momentumDispatchTimer.Tick -= MonentumCalculationTick;
+                momentumDispatchTimer.Tick -= MomentumCalculationTick;
 
                 associatedScrollViewer.RemoveHandler(ScrollViewer.MouseLeftButtonUpEvent, new MouseButtonEventHandler(ScrollViewerMouseLeftButtonUp));
                 associatedScrollViewer.MouseMove -= ParentMouseMove;
@@ -167,7 +167,7 @@ namespace Velsator.Behaviors.Touch
         private void Initialize()
         {
             momentumDispatchTimer.Interval = new TimeSpan(0, 0, 0, 0, 20); // 50fps
-            momentumDispatchTimer.Tick += new EventHandler(MonentumCalculationTick);
+            momentumDispatchTimer.Tick += new EventHandler(MomentumCalculationTick);
 
             // The bars are looked up from associatedListBox, which is null when the behavior is
             // attached to a non-ListBox, so only then are no bars hooked.
@@ -336,8 +336,8 @@ namespace Velsator.Behaviors.Touch
                 scrollStartPosition = e.GetPosition(associatedScrollViewer);
                 // The speed is measured from the press point, not from where the last drag ended.
                 previousPosition = currentPosition = scrollStartPosition;
-                scrollOffsetStartPostion.X = associatedScrollViewer.HorizontalOffset;
-                scrollOffsetStartPostion.Y = associatedScrollViewer.VerticalOffset;
+                scrollOffsetStartPosition.X = associatedScrollViewer.HorizontalOffset;
+                scrollOffsetStartPosition.Y = associatedScrollViewer.VerticalOffset;
 
                 // The timer runs during the drag so that HandleTouch keeps sampling the speed.
                 // Release then switches the same timer into gliding, because the tick branches on
@@ -373,8 +373,8 @@ namespace Velsator.Behaviors.Touch
                 // The target is absolute from the press point rather than incremental, so missed
                 // move events do not accumulate error. ScrollViewer clamps the offsets to its
                 // scrollable range.
-                scrollTargetPosition.X = scrollOffsetStartPostion.X + relativeOffsetMagnitude.X;
-                scrollTargetPosition.Y = scrollOffsetStartPostion.Y + relativeOffsetMagnitude.Y;
+                scrollTargetPosition.X = scrollOffsetStartPosition.X + relativeOffsetMagnitude.X;
+                scrollTargetPosition.Y = scrollOffsetStartPosition.Y + relativeOffsetMagnitude.Y;
 
                 associatedScrollViewer.ScrollToHorizontalOffset(scrollTargetPosition.X);
                 associatedScrollViewer.ScrollToVerticalOffset(scrollTargetPosition.Y);
@@ -441,7 +441,7 @@ namespace Velsator.Behaviors.Touch
 
         #region Momentum processing
 
-        void MonentumCalculationTick(object sender, EventArgs e)
+        void MomentumCalculationTick(object sender, EventArgs e)
         {
             if (isTouchCaptured)
                 HandleTouch(sender, e);
@@ -482,18 +482,18 @@ namespace Velsator.Behaviors.Touch
 
         void HandleTouch(object sender, EventArgs e)
         {
-            double horizonalMagnitude = previousPosition.X - currentPosition.X;
+            double horizontalMagnitude = previousPosition.X - currentPosition.X;
             double verticalMagnitude = previousPosition.Y - currentPosition.Y;
 
             // A zero move means the finger is held still, so the old speed is kept at 90% and the
             // new zero term adds nothing. A held finger therefore decays the speed to 90% per tick
             // instead of dropping it to zero at once.
-            if (horizonalMagnitude == 0)
-                this.inertialMagnitude.X = InertialCalculationOldValueBias(this.inertialMagnitude.X, horizonalMagnitude);
-            else if(horizonalMagnitude * this.inertialMagnitude.X < 0)
-                this.inertialMagnitude.X = InertialCalculationNewValueBias(this.inertialMagnitude.X, horizonalMagnitude);
+            if (horizontalMagnitude == 0)
+                this.inertialMagnitude.X = InertialCalculationOldValueBias(this.inertialMagnitude.X, horizontalMagnitude);
+            else if(horizontalMagnitude * this.inertialMagnitude.X < 0)
+                this.inertialMagnitude.X = InertialCalculationNewValueBias(this.inertialMagnitude.X, horizontalMagnitude);
             else
-                this.inertialMagnitude.X = InertialCalculationStandardBias(this.inertialMagnitude.X, horizonalMagnitude);
+                this.inertialMagnitude.X = InertialCalculationStandardBias(this.inertialMagnitude.X, horizontalMagnitude);
 
             if (verticalMagnitude == 0)
                 this.inertialMagnitude.Y = InertialCalculationOldValueBias(this.inertialMagnitude.Y, verticalMagnitude);
