@@ -30,8 +30,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
         /// </summary>
         protected virtual void OnAdjustClip(FrameworkElement fe, Size sz)
         {
-            Rect rect = new Rect(0, 0, sz.Width, sz.Height);
-            _rectGeo.Rect = rect;
+            _rectGeo.Rect = new Rect(0, 0, sz.Width, sz.Height);
         }
 
         void AttachedObjectSizeChanged(object sender, SizeChangedEventArgs e)

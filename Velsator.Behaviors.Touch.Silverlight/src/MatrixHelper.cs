@@ -59,8 +59,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
             double offsetX = centerX * (1 - c) + centerY * s;
             double offsetY = centerY * (1 - c) - centerX * s;
 
-            Matrix matrix = new Matrix(c, s, -s, c, offsetX, offsetY);
-            return matrix;
+            return new Matrix(c, s, -s, c, offsetX, offsetY);
         }
     }
 

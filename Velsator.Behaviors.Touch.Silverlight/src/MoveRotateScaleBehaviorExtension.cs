@@ -9,19 +9,18 @@ namespace Velsator.Behaviors.Touch.Silverlight
     public static class MoveRotateScaleBehaviorExtension
     {
         /// <summary>
-        /// Clamps the touch point to 0..ActualWidth and 0..ActualHeight of SpatialContext, which
-        /// must be a FrameworkElement or the cast throws.
+        /// Clamps the touch point to 0..ActualWidth and 0..ActualHeight of SpatialContext.
         /// </summary>
         public static Point GetBoundedPosition(this TranslateRotateScaleBehavior moveRotateScaleBehavior, TouchEventArgs args)
         {
             
             Point position = args.TouchPoint.Position;
-            if (position.X > ((FrameworkElement)moveRotateScaleBehavior.SpatialContext).ActualWidth)
-                position.X = ((FrameworkElement)moveRotateScaleBehavior.SpatialContext).ActualWidth;
+            if (position.X > moveRotateScaleBehavior.SpatialContext.ActualWidth)
+                position.X = moveRotateScaleBehavior.SpatialContext.ActualWidth;
             if (position.X < 0)
                 position.X = 0;
-            if (position.Y > ((FrameworkElement)moveRotateScaleBehavior.SpatialContext).ActualHeight)
-                position.Y = ((FrameworkElement)moveRotateScaleBehavior.SpatialContext).ActualHeight;
+            if (position.Y > moveRotateScaleBehavior.SpatialContext.ActualHeight)
+                position.Y = moveRotateScaleBehavior.SpatialContext.ActualHeight;
             if (position.Y < 0)
                 position.Y = 0;
 
@@ -30,15 +29,13 @@ namespace Velsator.Behaviors.Touch.Silverlight
 
         public static Point GetPosition(this TranslateRotateScaleBehavior moveRotateScaleBehavior, TouchEventArgs args)
         {
-            Point position = args.TouchPoint.Position;
-            return position;
+            return args.TouchPoint.Position;
         }
 
         public static void BringToFront(this TranslateRotateScaleBehavior moveRotateScaleBehavior)
         {
-            // SpatialContext must be a Panel. Children are sorted by ZIndex with the highest
-            // first.
-            var children = ((UIElementCollection)(((Panel)moveRotateScaleBehavior.SpatialContext).Children)).Cast<UIElement>().OrderByDescending(child => Canvas.GetZIndex(child));
+            // Children are sorted by ZIndex with the highest first.
+            var children = moveRotateScaleBehavior.SpatialContext.Children.Cast<UIElement>().OrderByDescending(child => Canvas.GetZIndex(child));
             // With no children this is 0, so the element ends up at ZIndex 1.
             int highestZ = children.Select(child => Canvas.GetZIndex(child)).FirstOrDefault();
             // set child as highest

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -212,11 +211,10 @@ namespace Velsator.Behaviors.Touch.Silverlight
 			// value; otherwise every storyboard field stays null.
 			if (target != null && target.ReadLocalValue(UIElement.RenderTransformProperty) == DependencyProperty.UnsetValue)
 			{
-				StringReader xml = new StringReader(@"
+				target.RenderTransform = (Transform)XamlReader.Load(@"
                     <TransformGroup xmlns='http://schemas.microsoft.com/winfx/2006/xaml/presentation'>
                         <TranslateTransform/>
                     </TransformGroup>");
-                target.RenderTransform = (System.Windows.Media.Transform)XamlReader.Load(xml.ReadToEnd());
 
                 // AutoReverse returns the 10-unit offset to 0, so each bounce lasts 0.2 s in all.
                 string storyBoardXml = @"
@@ -228,12 +226,10 @@ namespace Velsator.Behaviors.Touch.Silverlight
 		            </Storyboard>";
                 // The {0} placeholder selects TranslateTransform.Y or X, giving one template for
                 // both axes.
-                xml = new StringReader(string.Format(storyBoardXml, "Y"));
-                scrollUpStory = (Storyboard)XamlReader.Load(xml.ReadToEnd());
+                scrollUpStory = (Storyboard)XamlReader.Load(string.Format(storyBoardXml, "Y"));
                 Storyboard.SetTarget(scrollUpStory.Children[0], target);
 
-                xml = new StringReader(string.Format(storyBoardXml, "X"));
-                scrollLeftStory = (Storyboard)XamlReader.Load(xml.ReadToEnd());
+                scrollLeftStory = (Storyboard)XamlReader.Load(string.Format(storyBoardXml, "X"));
                 Storyboard.SetTarget(scrollLeftStory.Children[0], target);
 
                 string storyBoardXmlReverse = @"
@@ -243,12 +239,10 @@ namespace Velsator.Behaviors.Touch.Silverlight
                             <LinearDoubleKeyFrame Value='-10' KeyTime='00:00:.10'/>
 				        </DoubleAnimationUsingKeyFrames>
 		            </Storyboard>";
-                xml = new StringReader(string.Format(storyBoardXmlReverse, "Y"));
-                scrollDownStory = (Storyboard)XamlReader.Load(xml.ReadToEnd());
+                scrollDownStory = (Storyboard)XamlReader.Load(string.Format(storyBoardXmlReverse, "Y"));
                 Storyboard.SetTarget(scrollDownStory.Children[0], target);
 
-                xml = new StringReader(string.Format(storyBoardXmlReverse, "X"));
-                scrollRightStory = (Storyboard)XamlReader.Load(xml.ReadToEnd());
+                scrollRightStory = (Storyboard)XamlReader.Load(string.Format(storyBoardXmlReverse, "X"));
                 Storyboard.SetTarget(scrollRightStory.Children[0], target);
             }
 			
@@ -549,7 +543,7 @@ namespace Velsator.Behaviors.Touch.Silverlight
 				{
 					ScrollBar scrollBar = item as ScrollBar;
 					if (scrollBar.Orientation == orientation)
-						return (ScrollBar)item;
+						return scrollBar;
 				}
 
 				int count = VisualTreeHelper.GetChildrenCount(item);

@@ -71,14 +71,14 @@ namespace Velsator.Behaviors.Touch
             // Exponential smoothing, where history is the weight kept from the old estimate. With
             // history 0.4, an old velocity of 1, a delta of 10 and 5 ms, the result is 0.4 + 10 *
             // 0.6 / 5 = 1.6.
-            InitialVelocity = InitialVelocity * history + ((VectorF)e.TranslationDelta * (1.0f - history) / (float)time);
-            InitialAngularVelocity = InitialAngularVelocity * history + e.RotationDelta * (1.0f - history) / (float)time;
-            InitialExpansionVelocity = InitialExpansionVelocity * history + e.ExpansionDelta * (1.0f - history) / (float)time;
+            InitialVelocity = InitialVelocity * history + ((VectorF)e.TranslationDelta * (1.0f - history) / time);
+            InitialAngularVelocity = InitialAngularVelocity * history + e.RotationDelta * (1.0f - history) / time;
+            InitialExpansionVelocity = InitialExpansionVelocity * history + e.ExpansionDelta * (1.0f - history) / time;
             // This damps a fast flick. The factor is 0.2 / magnitude / time, so the translation
             // velocity is scaled down once magnitude per millisecond exceeds 0.2.
             if (InitialVelocity.Magnitude / time > 0.2f)
             {
-                InitialVelocity *= (float)(0.2f / InitialVelocity.Magnitude / time);
+                InitialVelocity *= 0.2f / InitialVelocity.Magnitude / time;
             }
 
 

@@ -32,8 +32,7 @@ namespace Velsator.Behaviors.Touch
             Vector vector = contextElementPosition - spatialContextPosition;
             //working backwards, return the difference between the upper left most corner of the element and its parent's
             //coordinate system, which is the difference between the coordinate systems plus half the element's width.
-            double xOffset = ((FrameworkElement)moveRotateScaleBehavior.ContextedElement).ActualWidth / 2 + vector.X;
-            return xOffset;
+            return ((FrameworkElement)moveRotateScaleBehavior.ContextedElement).ActualWidth / 2 + vector.X;
         }
 
         /// <summary>
@@ -49,8 +48,7 @@ namespace Velsator.Behaviors.Touch
             Point spatialContextPosition = moveRotateScaleBehavior.SpatialContext.TransformToAncestor(parentWindow)
                 .Transform(new Point(0, 0));
             Vector vector = contextElementPosition - spatialContextPosition;
-            double yOffset = ((FrameworkElement)moveRotateScaleBehavior.ContextedElement).ActualHeight / 2 + vector.Y;
-            return yOffset;
+            return ((FrameworkElement)moveRotateScaleBehavior.ContextedElement).ActualHeight / 2 + vector.Y;
         }
 
         /// <summary>
@@ -77,8 +75,7 @@ namespace Velsator.Behaviors.Touch
         /// </summary>
         public static Point GetPosition(this TranslateRotateScaleBehavior moveRotateScaleBehavior, StylusEventArgs args)
         {
-            Point position = args.GetPosition(moveRotateScaleBehavior.SpatialContext);
-            return position;
+            return args.GetPosition(moveRotateScaleBehavior.SpatialContext);
         }
 
         public static void BringToFront(this TranslateRotateScaleBehavior moveRotateScaleBehavior)

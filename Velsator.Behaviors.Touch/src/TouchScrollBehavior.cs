@@ -33,21 +33,21 @@ namespace Velsator.Behaviors.Touch
         public double Friction
         {
             get { return (double)GetValue(FrictionProperty); }
-            set { SetValue(FrictionProperty, (double)value); }
+            set { SetValue(FrictionProperty, value); }
         }
 
         public static readonly DependencyProperty SpeedFactorProperty = DependencyProperty.Register("SpeedFactor", typeof(double), typeof(TouchScrollBehavior), new PropertyMetadata(1.0));
         public double SpeedFactor
         {
             get { return (double)GetValue(SpeedFactorProperty); }
-            set { SetValue(SpeedFactorProperty, (double)value); }
+            set { SetValue(SpeedFactorProperty, value); }
         }
 
         public static readonly DependencyProperty TrackFactorProperty = DependencyProperty.Register("TrackFactor", typeof(double), typeof(TouchScrollBehavior), new PropertyMetadata(1.0));
         public double TrackFactor
         {
             get { return (double)GetValue(TrackFactorProperty); }
-            set { SetValue(TrackFactorProperty, (double)value); }
+            set { SetValue(TrackFactorProperty, value); }
         }
 
         #endregion
@@ -587,7 +587,7 @@ namespace Velsator.Behaviors.Touch
                 {
                     ScrollBar currentBar = element as ScrollBar;
                     if (currentBar.Orientation == orientation)
-                        return element as ScrollBar;
+                        return currentBar;
                 }
 
                 int count = VisualTreeHelper.GetChildrenCount(element);

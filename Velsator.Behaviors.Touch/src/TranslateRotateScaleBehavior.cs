@@ -173,7 +173,7 @@ namespace Velsator.Behaviors.Touch
             get 
             {
                 
-                return translateTransform.X; ;
+                return translateTransform.X;
             }
             set
             {
